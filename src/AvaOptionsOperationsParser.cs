@@ -54,11 +54,11 @@ public static class AvaOptionsOperationsParser
             // Dates are day first; text in another layout throws.
             expiration = DateOnly.ParseExact(tabs[5], "dd/MM/yyyy");
         }
-        if (tabs.Length > 11 && !string.IsNullOrEmpty(tabs[12]))
+        if (tabs.Length > 12 && !string.IsNullOrEmpty(tabs[12]))
         {
             settled = DateOnly.ParseExact(tabs[12], "dd/MM/yyyy");
         }
-        if (tabs.Length > 12 && !string.IsNullOrEmpty(tabs[13]))
+        if (tabs.Length > 13 && !string.IsNullOrEmpty(tabs[13]))
         {
             numExpirationDays = int.Parse(tabs[13]);
         }
@@ -122,7 +122,7 @@ public static class AvaOptionsOperationsParser
             expiry = DateOnly.FromDateTime(DateTime.Today.AddDays(numDays));
         }
 
-        while (i < lines.Length)
+        while (i < lines.Length - 1)
         {
             i++;
 

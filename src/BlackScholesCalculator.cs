@@ -8,18 +8,6 @@ public class BlackScholesCalculator : Calculator
 {
     private bool IsElapsedOrSpot(Operation operation, int elapsedDays)
     {
-        // A zero OpenPrice also forces expiry pricing, because the volatility below is solved from
-        // it.
-        return operation.OperationType == OperationType.Spot || operation.OpenPrice == 0 || elapsedDays >= operation.ExpirationDays;
-    }
-
-    private double[] CalculateSinglePayoffAtTime(double[] spotRange, Operation operation, int elapsedDays, double conversionRate)
-    {
-        if (IsElapsedOrSpot(operation, elapsedDays))
-        {
-            return CalculateSinglePayoffAtExpiry(spotRange, operation, conversionRate);
-        }
-
         // When ExpirationDays is unset it is derived from the dates and written back onto the
         // shared Operation. For example, expiry 30 days after settlement gives 30.
         if(operation.ExpirationDays == 0)
@@ -31,6 +19,18 @@ public class BlackScholesCalculator : Calculator
                     operation.ExpirationDays = operation.ExpirationDate.Value.DayNumber - operation.SettledDate.Value.DayNumber;
                 }
             }
+        }
+
+        // A zero OpenPrice also forces expiry pricing, because the volatility below is solved from
+        // it.
+        return operation.OperationType == OperationType.Spot || operation.OpenPrice == 0 || elapsedDays >= operation.ExpirationDays;
+    }
+
+    private double[] CalculateSinglePayoffAtTime(double[] spotRange, Operation operation, int elapsedDays, double conversionRate)
+    {
+        if (IsElapsedOrSpot(operation, elapsedDays))
+        {
+            return CalculateSinglePayoffAtExpiry(spotRange, operation, conversionRate);
         }
 
         int daysToExpiration = operation.ExpirationDays - elapsedDays;
