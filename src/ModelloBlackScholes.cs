@@ -12,8 +12,9 @@ public static class ModelloBlackScholes
     public static double CalcolaPremio(OperationType operationType, double spot, double strike, int days, double volatility)
     {
         double time = days / 365.0;
-        double d1 = (Math.Log(spot / strike) + volatility * volatility * time / 2) / (volatility * Math.Sqrt(time));
-        double d2 = d1 - volatility * Math.Sqrt(time);
+        double deviation = volatility * Math.Sqrt(time);
+        double d1 = (Math.Log(spot / strike) + deviation * deviation / 2) / deviation;
+        double d2 = d1 - deviation;
 
         if (operationType == OperationType.Call)
         {

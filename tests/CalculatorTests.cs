@@ -61,20 +61,15 @@ public class CalculatorTests
     [Fact]
     public void ParsedPositionsArePricedByTheModelUntilExpiry()
     {
-        Operation[] Parse()
+        var operations = AvaOptionsOperationsParser.GetOperationsFromAvaOptions(
+            "DAX30\tBUY\tCALL\t1\t15000\t20/03/2027\t120.5\tx\tx\tx\tx\tx\t13/12/2026\n" +
+            "DAX30\tSELL\tCALL\t1\t15500\t20/03/2027\t40\tx\tx\tx\tx\tx\t13/12/2026").ToArray();
+        foreach (var operation in operations)
         {
-            var operations = AvaOptionsOperationsParser.GetOperationsFromAvaOptions(
-                "DAX30\tBUY\tCALL\t1\t15000\t20/03/2027\t120.5\tx\tx\tx\tx\tx\t13/12/2026\n" +
-                "DAX30\tSELL\tCALL\t1\t15500\t20/03/2027\t40\tx\tx\tx\tx\tx\t13/12/2026").ToArray();
-            foreach (var operation in operations)
-            {
-                operation.OpenPrice = 15000;
-            }
-            return operations;
+            operation.OpenPrice = 15000;
         }
 
         var calculator = new BlackScholesCalculator();
-        var operations = Parse();
         var today = calculator.CalculateTablePayoffAtTime(operations, 0, 10);
 
         Assert.Equal(14250, today[0].UnderlyingPrice);
@@ -83,8 +78,8 @@ public class CalculatorTests
         Assert.Equal(97, calculator.GetMaxDays(operations));
 
         // The spread is deducted while the model prices a leg, and dropped once all legs expired.
-        var later = calculator.CalculateTablePayoffAtTime(Parse(), 60, 10);
-        Assert.Equal(later[0].PL - 5, calculator.CalculateTablePayoffAtTime(Parse(), 60, 10, spread: 5)[0].PL, 1e-9);
-        Assert.Equal(-80.5, calculator.CalculateTablePayoffAtTime(Parse(), 97, 10, spread: 5)[0].PL);
+        var later = calculator.CalculateTablePayoffAtTime(operations, 60, 10);
+        Assert.Equal(later[0].PL - 5, calculator.CalculateTablePayoffAtTime(operations, 60, 10, spread: 5)[0].PL, 1e-9);
+        Assert.Equal(-80.5, calculator.CalculateTablePayoffAtTime(operations, 97, 10, spread: 5)[0].PL);
     }
 }
