@@ -78,6 +78,8 @@ public class BlackScholesCalculator : Calculator
         {
             return 0;
         }
+        // Derives ExpirationDays from the dates where it is unset, before any table has done so.
+        Array.ForEach(operations, o => IsElapsedOrSpot(o, 0));
         return operations.Max(o => o.ExpirationDays);
     }
 

@@ -70,12 +70,12 @@ public class CalculatorTests
         }
 
         var calculator = new BlackScholesCalculator();
+        Assert.Equal(97, calculator.GetMaxDays(operations));
         var today = calculator.CalculateTablePayoffAtTime(operations, 0, 10);
 
         Assert.Equal(14250, today[0].UnderlyingPrice);
         Assert.InRange(today[0].PL, -81, -80.51);
         Assert.InRange(today.MinBy(r => Math.Abs(r.UnderlyingPrice - 15000)).PL, -5, 5);
-        Assert.Equal(97, calculator.GetMaxDays(operations));
 
         // The spread is deducted while the model prices a leg, and dropped once all legs expired.
         var later = calculator.CalculateTablePayoffAtTime(operations, 60, 10);
