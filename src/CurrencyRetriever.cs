@@ -2,7 +2,7 @@ namespace OptionsCalculatorLib;
 
 public static class CurrencyRetriever
 {
-    static Dictionary<string, string> keyValuePairs = new Dictionary<string, string>()
+    static Dictionary<string, string> productCurrencies = new Dictionary<string, string>()
     {
         //EUR
         {"CAC40", "EUR"},
@@ -45,9 +45,9 @@ public static class CurrencyRetriever
             return prefix + $" ({GetForexCurrency(product)})";
         }
 
-        if(keyValuePairs.ContainsKey(product))
+        if(productCurrencies.ContainsKey(product))
         {
-            return prefix + $" ({keyValuePairs[product]})";
+            return prefix + $" ({productCurrencies[product]})";
         }
 
         // Products not listed and not forex are labelled USD.
