@@ -38,12 +38,12 @@ public static class AvaOptionsOperationsParser
         // Spot rows take their price from column 6 and carry a zero premium; options take the
         // strike from column 4 and the premium from column 6.
         string priceString = category == OperationType.Spot ? tabs[6] : tabs[4];
-        string premumString = category == OperationType.Spot ? "0" : tabs[6];
+        string premiumString = category == OperationType.Spot ? "0" : tabs[6];
 
         // Invariant culture, so these values must use '.' as the decimal separator, unlike the
         // volume column.
         double price = double.Parse(priceString, ci);
-        double premium = double.Parse(premumString, ci);
+        double premium = double.Parse(premiumString, ci);
 
         DateOnly? expiration = null, settled = null;
 
